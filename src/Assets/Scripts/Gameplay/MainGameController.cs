@@ -216,7 +216,7 @@ public class MainGameController : MonoBehaviour
         RegisterEventPlayGame();
 
         hudManager.TransitionHUD(HUD.Menu);
-        pauseManager.SetActivePausePanel(isActive: false, isToggleSoundOn: false, isToggleMusicOn: false);
+        pauseManager.SetActivePausePanel(active: false, isOnSound: false, isOnMusic: false);
         ShowScrollBarBlock();
 
         SoundManager.Instance.PlaySong("music_bg");
@@ -406,7 +406,7 @@ public class MainGameController : MonoBehaviour
     private void HandleBtnPause_Click()
     {
         Time.timeScale = 0;
-        pauseManager.SetActivePausePanel(isActive: true, isToggleSoundOn: toggleSound.isOn, isToggleMusicOn: toggleMusic.isOn);
+        pauseManager.SetActivePausePanel(active: true, isOnSound: toggleSound.isOn, isOnMusic: toggleMusic.isOn);
     }
 
     private void HandleBtnSlow_Click()
@@ -608,7 +608,7 @@ public class MainGameController : MonoBehaviour
 
     private void ShowScrollBarBlock(bool show = true)
     {
-        backgroundManager.SetActiveScrollRect(active: show);
+        backgroundManager.SetActiveScrollRect(isActive: show);
         gameObjectChildContainer.SetActive(!show);
     }
 
