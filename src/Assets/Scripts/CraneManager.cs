@@ -430,6 +430,7 @@ public class CraneManager : MonoBehaviour
         if (currentHouseLevelBlock == HouseLevelBlock.SmallBlock)
         {
             durationMove *= 0.95f; //X percent => tăng dần tốc độ
+            movement = durationMove / Mathf.Abs(xLeft - xRight);
             MoveCrane();
             CheckPoint();
         }

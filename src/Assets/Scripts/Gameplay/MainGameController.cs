@@ -678,6 +678,7 @@ public class MainGameController : MonoBehaviour
         isPlayedFirework = false;
         currentHouseLevelBlock = HouseLevelBlock.BigBlock;
 
+        UMController.Instance.AddTurnForShowAds();
         UMController.Instance.ShowAdsLostGame();
     }
 
