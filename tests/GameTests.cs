@@ -137,7 +137,13 @@ public class GameTests : IDisposable
         Assert.Equal("300", TextOf("txtCurrentCoin"));
         Assert.Contains("text txtPrice: 1000", Screen());
 
-        Play("swipe right", "wait 1", "click btnPlayGuest", "wait 1", "click btnCloseGroupCenter", "wait 2");
+        Play("swipe right", "wait 1", "click btnPlayGuest", "wait 1", "swipe left", "wait 1");
+        var lockedOption = Screen();
+        Assert.Contains("button btnLock", lockedOption);
+        Assert.DoesNotContain("btnCloseGroupCenter", lockedOption);
+        Play("swipe right", "wait 1");
+        Assert.DoesNotContain("btnLock", Screen());
+        Play("click btnCloseGroupCenter", "wait 2");
         Assert.Equal("base_1", Get<SpriteRenderer>("tfBaseBlock").sprite.name);
         Assert.Equal("block_1_0", Hanging("tfSpawnBigBlock").ImageDisplay.sprite.name);
     }
