@@ -196,7 +196,15 @@ namespace DG.Tweening
                 if (tween.playing && !tween.killed)
                 {
                     float dt = (tween.independent ? Time.unscaledDeltaTime : Time.deltaTime) * tween.timeScale;
-                    Engine.Guard(() => tween.Advance(dt));
+                    try
+                    {
+                        tween.Advance(dt);
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                        tween.Kill();
+                    }
                 }
                 if (tween.killed || tween.complete) active.Remove(tween);
             }
