@@ -318,6 +318,17 @@ public class GameTests : IDisposable
     }
 
     [Fact]
+    public void Fall_WithNeitherReviveOffer_EndsTheGameAtOnce()
+    {
+        StartGame();
+        Drop("Point5");
+        UMController.Instance.IsRewardVideoLoaded = false;
+        Play("tap", "land Point5", "fall", "wait 3");
+        Assert.False(Shown("btnSkip"));
+        Assert.True(Shown("txtCurrentScore"));
+    }
+
+    [Fact]
     public void Revive_WithCoins_TakesThemAndGivesBackThePowerUpsAsTheyWere()
     {
         StartGame("\"KEY_COINS\":1300");
