@@ -75,9 +75,9 @@ public class SoundManager : SingletonBehaviour<SoundManager>
         {
             source = gameObject.AddComponent<AudioSource>();
             source.clip = GetClip(clipName);
+            source.mute = isMuteSfx;
             sfxSources[clipName] = source;
         }
-        source.mute = isMuteSfx;
         return source;
     }
 
