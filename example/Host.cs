@@ -193,6 +193,9 @@ public class Host
                 case Image image when image.name == "imgPointBar":
                     lines.Add("point bar: " + image.fillAmount.ToString("0.00", CultureInfo.InvariantCulture));
                     break;
+                case Image image:
+                    lines.Add("image " + image.name);
+                    break;
             }
         }
     }
