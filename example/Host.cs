@@ -39,7 +39,8 @@ public class Host
             case null:
                 break;
             case "wait":
-                Wait(float.Parse(argument, CultureInfo.InvariantCulture));
+                if (float.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds)) Wait(seconds);
+                else lines.Add("wait: not a number of seconds: " + argument);
                 break;
             case "click":
                 Click(argument);

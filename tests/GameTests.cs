@@ -200,6 +200,7 @@ public class GameTests : IDisposable
 
         var output = Drop("Point10");
         Assert.Contains("sound: effect_firm", output);
+        Assert.Equal("22", TextOf("txtCurrentCoin"));
         Assert.True(Shown("tfFirmContainer0"));
         WaitUntil(() => Tower().Count(b => b.IsBonusBlock) == GameConfigs.QUANTITY_BONUS_TOWER);
 
@@ -236,26 +237,36 @@ public class GameTests : IDisposable
         StartGame("\"KEY_COINS\":2100");
         var crane = Get<CraneManager>("CraneManager");
         Drop("Point1");
-        Drop("Point1");
+        Play("tap", "land Point10");
+        WaitUntil(() => TextOf("txtCurrentCoin") != "2102");
 
         Play("click btnAim", "wait 1");
-        Assert.Equal("1903", TextOf("txtCurrentCoin"));
+        Assert.Equal("1912", TextOf("txtCurrentCoin"));
         Assert.True(Shown("tfAim"));
 
         Play("click btnWing", "wait 0.3");
         Assert.True(Tower()[1].Wings.All(w => w.enabled));
         Play("wait 1", "land", "wait 1");
-        Assert.Equal("1503", TextOf("txtCurrentCoin"));
+        Assert.Equal("1512", TextOf("txtCurrentCoin"));
         Assert.DoesNotContain(Tower()[1].Wings, w => w.enabled);
 
         Play("click btnFirm", "wait 1");
-        Assert.Equal("903", TextOf("txtCurrentCoin"));
+        Assert.Equal("912", TextOf("txtCurrentCoin"));
         Assert.True(Shown("tfFirmContainer0"));
 
         Play("click btnSlow", "wait 1");
-        Assert.Equal("3", TextOf("txtCurrentCoin"));
+        Assert.Equal("12", TextOf("txtCurrentCoin"));
         Assert.Equal(0.7f, Field<float>(crane, "timeScaleTweenMoving"));
         Assert.DoesNotContain(new[] { "btnAim", "btnWing", "btnFirm", "btnSlow" }, Interactable);
+    }
+
+    [Fact]
+    public void Slow_BoughtBeforeTheCraneSwingsAgain_SlowsItsNextSwing()
+    {
+        StartGame("\"KEY_COINS\":900");
+        Play("tap", "wait 0.3", "click btnSlow", "wait 1");
+        Assert.Equal("0", TextOf("txtCurrentCoin"));
+        Assert.Equal(0.7f, Field<Tween>(Get<CraneManager>("CraneManager"), "tweenMoveBlock").timeScale);
     }
 
     [Fact]
@@ -400,7 +411,12 @@ public class GameTests : IDisposable
         Assert.Equal(1, Time.timeScale);
         Assert.False(Shown("buttonResume"));
 
-        Play("click btnPause", "wait 1", "click buttonRestart", "wait 2");
+        Play("click btnPause", "wait 1", "click buttonResume", "wait 0.3", "click btnPause", "wait 1");
+        Assert.Equal(0, Time.timeScale);
+        Assert.True(Shown("buttonResume"));
+
+        Play("click buttonRestart", "wait 0.1", "click buttonRestart", "wait 2");
+        Assert.Equal(1, PlayerPrefs.GetInt("GAMEOVER_COUNT"));
         Assert.True(Shown("btnDouble"));
         Assert.Empty(Tower());
 
@@ -462,8 +478,9 @@ public class GameTests : IDisposable
         Play("click btnCloseGroupCenter", "wait 2");
         Assert.True(banner.IsOnScreen);
 
-        Assert.Matches("Ad: (interstitial|rewarded video) shown", EndGame());
+        Assert.Contains("Ad: rewarded video shown", EndGame());
         Assert.Equal(0, PlayerPrefs.GetInt("GAMEOVER_COUNT"));
+        Assert.Equal("300", TextOf("txtCurrentCoin"));
     }
 
     [Fact]

@@ -332,6 +332,9 @@ namespace DG.Tweening
         public static Tween DOLocalMoveY(this Transform target, float endValue, float duration) =>
             Move(target, duration, () => target.localPosition, v => target.localPosition = v, from => new Vector3(from.x, endValue, from.z));
 
+        public static Tween DOMove(this Transform target, Vector3 endValue, float duration) =>
+            Move(target, duration, () => target.position, v => target.position = v, _ => endValue);
+
         public static Tween DOMoveX(this Transform target, float endValue, float duration) =>
             Move(target, duration, () => target.position, v => target.position = v, from => new Vector3(endValue, from.y, from.z));
 

@@ -173,11 +173,11 @@ public class GoogleMobileAdBanner
     public bool ShowOnLoad;
     public bool IsOnScreen { get; private set; }
     public Action<GoogleMobileAdBanner> OnLoadedAction = banner => { };
-    public Action<GoogleMobileAdBanner> OnOpenedAction = banner => { };
+    public Action<GoogleMobileAdBanner> OnFailedLoadingAction = banner => { };
 
     internal GoogleMobileAdBanner() => Refresh();
 
-    // Loading answers on a later frame: the banner reports it has loaded, then shows itself if asked to.
+    // Loading answers on a later frame and never fails here: the banner reports it has loaded, then shows itself if asked to.
     public void Refresh() => Engine.Later(() =>
     {
         OnLoadedAction(this);

@@ -383,7 +383,7 @@ public class CraneManager : MonoBehaviour
     [ContextMenu("SetTimeScaleTweenMoving")]
     public void SetTimeScaleTweenMovingSlow(float slowValue, bool isSlowLongTime = true)
     {
-        if (slowValue > tweenMoveBlock.timeScale)
+        if (tweenMoveBlock != null && slowValue > tweenMoveBlock.timeScale)
             return;
         
         if (isSlowLongTime == true)

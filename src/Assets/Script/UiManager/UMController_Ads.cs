@@ -57,21 +57,21 @@ public partial class UMController : SingletonBehaviour<UMController>
         {
             ShowAdsBanner();
         }
-        StartCoroutine(RefreshBanner());
+        StartCoroutine("RefreshBanner", banner);
     }
 
     void RequestBanner()
     {
         banner1 = GoogleMobileAd.CreateAdBanner(anchorBanner, sizeBanner);
         banner1.ShowOnLoad = isShowAdAwake;
-        banner1.OnOpenedAction += OnFailedLoadingAction;
+        banner1.OnFailedLoadingAction += OnFailedLoadingAction;
         banner1.OnLoadedAction += OnLoadedAction;
 
         DOVirtual.DelayedCall(timeToRefreshBanner / 2, () =>
         {
             banner2 = GoogleMobileAd.CreateAdBanner(anchorBanner, sizeBanner);
             banner2.ShowOnLoad = isShowAdAwake;
-            banner2.OnOpenedAction += OnFailedLoadingAction;
+            banner2.OnFailedLoadingAction += OnFailedLoadingAction;
             banner2.OnLoadedAction += OnLoadedAction;
         });
     }
@@ -104,13 +104,13 @@ public partial class UMController : SingletonBehaviour<UMController>
 
     void OnFailedLoadingAction(GoogleMobileAdBanner obj)
     {
-        StartCoroutine(RefreshBanner());
+        StartCoroutine("RefreshBanner", obj);
     }
 
-    IEnumerator RefreshBanner()
+    IEnumerator RefreshBanner(GoogleMobileAdBanner banner)
     {
         yield return new WaitForSeconds(timeToRefreshBanner);
-        banner1.Refresh();
+        banner.Refresh();
     }
 
     ///Interstitial ads
@@ -183,6 +183,7 @@ public partial class UMController : SingletonBehaviour<UMController>
 
     public void ShowRewardedVideoAd()
     {
+        actionCallBackRewardVideo = () => { };
         if (IsRewardVideoLoaded)
         {
             GoogleMobileAd.ShowRewardedVideo();
@@ -209,7 +210,7 @@ public partial class UMController : SingletonBehaviour<UMController>
     void RemoveAds()
     {
         banner1.Hide();
-        StopCoroutine(RefreshBanner());
+        StopCoroutine("RefreshBanner");
     }
 
     #endregion

@@ -460,6 +460,7 @@ public class MainGameController : MonoBehaviour
         if (BuyItem(cost))
         {
             isSelectedSoonOption = true;
+            btnSoon.interactable = false;
 
             DOVirtual.DelayedCall(0.2f, () =>
             {
@@ -472,6 +473,7 @@ public class MainGameController : MonoBehaviour
                 {
                     btnSoon.gameObject.SetActive(false);
                     rect.sizeDelta = sizeDeltaRect;
+                    btnSoon.interactable = true;
                     if (!btnDouble.gameObject.activeInHierarchy)
                     {
                         HandleBtnCloseGroupCenter_Click();
@@ -488,6 +490,7 @@ public class MainGameController : MonoBehaviour
         if (BuyItem(cost))
         {
             coinFactor = 2;
+            btnDouble.interactable = false;
 
             DOVirtual.DelayedCall(0.2f, () =>
             {
@@ -500,6 +503,7 @@ public class MainGameController : MonoBehaviour
                 {
                     btnDouble.gameObject.SetActive(false);
                     rect.sizeDelta = sizeDeltaRect;
+                    btnDouble.interactable = true;
                     if (!btnSoon.gameObject.activeInHierarchy)
                     {
                         HandleBtnCloseGroupCenter_Click();
@@ -622,13 +626,14 @@ public class MainGameController : MonoBehaviour
     {
         if (coinAdd > 0)
         {
-            int tmptCurrentCoin = CurrentCoin;
+            int tmptAddedCoin = 0;
             var speed = Mathf.Abs(coinAdd) * 0.03f;
             speed = speed > 2f ? 2f : speed;
             return DOVirtual.Float(0, coinAdd, speed, tmp =>
             {
-                CurrentCoin = tmptCurrentCoin + Mathf.RoundToInt(tmp);
-            }).SetEase(Ease.Linear).OnComplete(() => { CurrentCoin = tmptCurrentCoin + coinAdd; });
+                CurrentCoin += Mathf.RoundToInt(tmp) - tmptAddedCoin;
+                tmptAddedCoin = Mathf.RoundToInt(tmp);
+            }).SetEase(Ease.Linear).OnComplete(() => { CurrentCoin += coinAdd - tmptAddedCoin; });
         }
         else
         {
@@ -749,8 +754,9 @@ public class MainGameController : MonoBehaviour
         PlayerPrefs.SetFloat(GameConfigs.KEY_RECORD, record);
         if (record > bestRecord) { PlayerPrefs.SetFloat(GameConfigs.KEY_BEST_RECORD, record); }
 
+        int coinAdd = point * coinFactor;
         hudManager
-            .PlayAnimationCoin(currentPos, coinFactor > 1, () => AddCoin(point * coinFactor).SetId(ID_TWEEN))
+            .PlayAnimationCoin(currentPos, coinFactor > 1, () => AddCoin(coinAdd).SetId(ID_TWEEN))
             .SetId(ID_TWEEN); // Play particle effect coin
 
         CurrentBlockQuantity = currentBlockQuantity;

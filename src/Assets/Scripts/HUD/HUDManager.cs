@@ -95,6 +95,8 @@ public class HUDManager : MonoBehaviour
 
     private HUD currentHUD;
 
+    private Sequence sequenceArchiveSlow;
+
     public void TransitionHUD(HUD hud, Action actionCallback = null)
     {
         Action actionShowHUD = () =>
@@ -316,7 +318,7 @@ public class HUDManager : MonoBehaviour
         emission.SetBurst(0, new ParticleSystem.Burst(0, (short)(isDouble ? 6 : 3), (short)(isDouble ? 10 : 5)));
         particleCoin.Play();
 
-        return particleCoin.transform.DOLocalMove(position, 1).OnComplete(() =>
+        return particleCoin.transform.DOMove(position, 1).OnComplete(() =>
         {
             particleCoin.Stop();
             particleCoin.gameObject.SetActive(false);
@@ -367,7 +369,8 @@ public class HUDManager : MonoBehaviour
 
                 tf.localScale = 1.5f * Vector3.one;
 
-                var sequence = DOTween.Sequence();
+                sequenceArchiveSlow?.Kill();
+                var sequence = sequenceArchiveSlow = DOTween.Sequence();
                 sequence.Append(imgArchiveSlow.transform.DOScale(1, 0.1f).SetEase(Ease.OutBounce));
                 sequence.Join(imgArchivePerfect.transform.DOScale(1, 0.1f).SetEase(Ease.OutBounce));
                 sequence.Join(tf.DOScale(1, 0.1f).SetEase(Ease.OutBounce));

@@ -28,6 +28,9 @@ public class PauseManager : MonoBehaviour
     public Action OnButtonRestart_Clicked = () => { };
     public Action OnButtonMenu_Clicked = () => { };
 
+    private Sequence sequence;
+    private bool isHiding;
+
     private void Awake()
     {
         toggleMusic.onValueChanged.AddListener(HandleToggleMusic_ValueChanged);
@@ -67,11 +70,14 @@ public class PauseManager : MonoBehaviour
 
     public void SetActivePausePanel(bool active, bool isOnSound = false, bool isOnMusic = false)
     {
-        if (active == gameObject.activeInHierarchy)
+        if (active == (gameObject.activeInHierarchy && !isHiding))
         {
             return;
         }
-        var sequence = DOTween.Sequence();
+        sequence?.Kill();
+        sequence = DOTween.Sequence();
+        isHiding = !active;
+        buttonResume.interactable = buttonRestart.interactable = buttonMenu.interactable = active;
         if (active)
         {
             gameObject.SetActive(true);
@@ -100,6 +106,7 @@ public class PauseManager : MonoBehaviour
             }
             sequence.OnComplete(() =>
             {
+                isHiding = false;
                 gameObject.SetActive(false);
             });
         }
