@@ -10,7 +10,7 @@ public class CraneManager : MonoBehaviour
 {
     private const string ID_TWEEN_FIRM  = "TweenFirm";
     private const string ID_TWEEN = "TweenCraneManager";
-    private const float MAGIC_NUMBER_MOVE_CAMERA = 2.32f;
+    private const float OFFSET_Y_CAMERA = 2.32f;
     public Action<bool, int, Vector3> OnGetPoint = (a,b,c) => { };
     public Action OnSpawnBlock = () => { };
     public Action OnBlockItemTrigger = () => { };
@@ -18,7 +18,7 @@ public class CraneManager : MonoBehaviour
     public Action OnDropFirstBlock = () => { };
     public Action OnRewindCompleted = () => { };
     public Action OnDropBonusBlockItemCompleted = () => { };
-    public Action<bool, int, int> OnAchievedFivePointInRow = (a,b,c) => { };
+    public Action<bool, int, int> OnAchievedPointInRow = (a,b,c) => { };
     [SerializeField] private Block[] arrBlocks;
     [SerializeField] private GameObject[] arrPrefabsBlock;
     [SerializeField] private Sprite[] arrSpriteBase;
@@ -205,8 +205,7 @@ public class CraneManager : MonoBehaviour
             {
                 MoveCrane();
                 CheckPoint();
-            })
-            .SetId(ID_TWEEN);
+            });
 
         tfGear.localEulerAngles = Vector3.zero;
         tweenRotateGear = tfGear.DORotate(new Vector3(0, 0, tfMoving.localPosition.x < 0 ? -360 : 360), 3f, RotateMode.FastBeyond360)
@@ -233,7 +232,7 @@ public class CraneManager : MonoBehaviour
         if (currentMovingBlock == null && point > 0)
         {
             currentPointInARow++;
-            OnAchievedFivePointInRow(true, currentPointInARow, point);
+            OnAchievedPointInRow(true, currentPointInARow, point);
 
             if (currentPointInARow >= 4)
             {
@@ -248,7 +247,7 @@ public class CraneManager : MonoBehaviour
         }
         else
         {
-            OnAchievedFivePointInRow(false, 0,  0);
+            OnAchievedPointInRow(false, 0,  0);
             currentPointInARow = 0;
         }
     }
@@ -408,8 +407,7 @@ public class CraneManager : MonoBehaviour
     {
         KillTweenMoving();
 
-        float posX;
-        posX = tfMoving.localPosition.x < 0 ? xRight : xLeft;
+        float posX = tfMoving.localPosition.x < 0 ? xRight : xLeft;
 
         float distance = (durationMove / Mathf.Abs(xLeft - xRight)) * Mathf.Abs(posX - tfMoving.localPosition.x);
 
@@ -502,7 +500,7 @@ public class CraneManager : MonoBehaviour
 
         BlockItem blockItem = newBlock.GetComponent<BlockItem>();
         blockItem.ImageDisplay.sprite = arrBlocks[(int)houseStyle].ArraySprite[(int)houseLevelBlock];
-        blockItem.OnTrigger = () => HandleBlockTrigged(newBlock);
+        blockItem.OnTrigger = () => HandleBlockTriggered(newBlock);
         blockItem.OnBlock_Falled = HandleBlockFalled;
 
         if (!droppedBlock.IsNullOrEmpty())
@@ -531,12 +529,12 @@ public class CraneManager : MonoBehaviour
         DOVirtual.DelayedCall(2f, () => StopRecord()).SetId(ID_TWEEN);
     }
 
-    private void HandleBlockTrigged(GameObject blockItem)
+    private void HandleBlockTriggered(GameObject block)
     {
-        var blockItemComponent = blockItem.GetComponent<BlockItem>();
+        var blockItemComponent = block.GetComponent<BlockItem>();
         if (blockItemComponent.IsBonusBlock)
         {
-            blockItem.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Static;
+            block.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Static;
             OnGetPoint(blockItemComponent.IsBonusBlock, 0, droppedBlock.Last().transform.position);
         }
         else if (droppedBlock.Count == 2)
@@ -604,8 +602,7 @@ public class CraneManager : MonoBehaviour
 
         needMoveUpCamera = false;
 
-        var valueY = droppedBlock.Last().GetComponent<BlockItem>().GetY();        
-        var newY = droppedBlock.Last().GetComponent<BlockItem>().GetY() + MAGIC_NUMBER_MOVE_CAMERA;
+        var newY = droppedBlock.Last().GetComponent<BlockItem>().GetY() + OFFSET_Y_CAMERA;
 
         var time = quantityBlock == 1 ? 0.4f : 0.2f * quantityBlock;
         tfCamera
@@ -646,18 +643,17 @@ public class CraneManager : MonoBehaviour
             float posX = droppedBlock[indexItemStatic].transform.localPosition.x;
             float posY = droppedBlock[indexItemStatic].transform.localPosition.y;
 
-            int empCount = 1;
+            int countAbove = 1;
             for (int i = indexItemStatic + 1; i < droppedBlock.Count; i++)
             {
-                var index = i;
-                var block = droppedBlock[index];
+                var block = droppedBlock[i];
 
                 var trans = block.transform;
                 trans.localEulerAngles = Vector3.zero;
                 var desPos = trans.localPosition;
                 desPos.x = posX;
-                desPos.y = posY + (1.35f * empCount * 1);
-                empCount++;
+                desPos.y = posY + (1.35f * countAbove);
+                countAbove++;
 
                 trans.DOLocalMove(desPos, 0.2f).SetId(ID_TWEEN);
 
@@ -684,14 +680,13 @@ public class CraneManager : MonoBehaviour
         SingletonBehaviour<SoundManager>.Instance.StopSfx("effect_wings");
         for (int i = indexItemStatic + 1; i < dropCount; i++)
         {
-            var tmpIndex = i;
-            var rb = droppedBlock[tmpIndex].GetComponent<Rigidbody2D>();
+            var rb = droppedBlock[i].GetComponent<Rigidbody2D>();
             if (rb)
             {
                 rb.bodyType = RigidbodyType2D.Dynamic;
             }
 
-            var item = droppedBlock[tmpIndex].GetComponent<BlockItem>();
+            var item = droppedBlock[i].GetComponent<BlockItem>();
             if (item)
             {
                 item.StopWing();
@@ -758,19 +753,19 @@ public class CraneManager : MonoBehaviour
 
         if (currentMovingBlock != null)
         {
-            var bockItem = currentMovingBlock.GetComponent<BlockItem>();
-            if (bockItem != null)
+            var blockItem = currentMovingBlock.GetComponent<BlockItem>();
+            if (blockItem != null)
             {
-                bockItem.StartRecord();
+                blockItem.StartRecord();
             }
         }
 
         for (int i = 0; i < droppedBlock.Count; i++)
         {
-            var bockItem = droppedBlock[i].GetComponent<BlockItem>();
-            if (bockItem != null)
+            var blockItem = droppedBlock[i].GetComponent<BlockItem>();
+            if (blockItem != null)
             {
-                bockItem.StartRecord();
+                blockItem.StartRecord();
             }
         }
     }
@@ -781,19 +776,19 @@ public class CraneManager : MonoBehaviour
 
         if (currentMovingBlock != null)
         {
-            var bockItem = currentMovingBlock.GetComponent<BlockItem>();
-            if (bockItem != null)
+            var blockItem = currentMovingBlock.GetComponent<BlockItem>();
+            if (blockItem != null)
             {
-                bockItem.StopRecord();
+                blockItem.StopRecord();
             }
         }
 
         for (int i = 0; i < droppedBlock.Count; i++)
         {
-            var bockItem = droppedBlock[i].GetComponent<BlockItem>();
-            if (bockItem != null)
+            var blockItem = droppedBlock[i].GetComponent<BlockItem>();
+            if (blockItem != null)
             {
-                bockItem.StopRecord();
+                blockItem.StopRecord();
             }
         }
     }
@@ -810,18 +805,18 @@ public class CraneManager : MonoBehaviour
             droppedBlock.RemoveAt(droppedBlock.Count - 1);
         }
 
-        var bockItemCurrentMove = currentMovingBlock.GetComponent<BlockItem>();
-        if (bockItemCurrentMove != null)
+        var blockItemCurrentMove = currentMovingBlock.GetComponent<BlockItem>();
+        if (blockItemCurrentMove != null)
         {
-            bockItemCurrentMove.StartRewind(true);
+            blockItemCurrentMove.StartRewind(true);
         }
 
         for (int i = 0; i < droppedBlock.Count; i++)
         {
-            var bockItem = droppedBlock[i].GetComponent<BlockItem>();
-            if (bockItem != null)
+            var blockItem = droppedBlock[i].GetComponent<BlockItem>();
+            if (blockItem != null)
             {
-                bockItem.StartRewind(false);
+                blockItem.StartRewind(false);
             }
         }
 
@@ -852,20 +847,20 @@ public class CraneManager : MonoBehaviour
 
         if (currentMovingBlock != null)
         {
-            var bockItem = currentMovingBlock.GetComponent<BlockItem>();
-            if (bockItem != null)
+            var blockItem = currentMovingBlock.GetComponent<BlockItem>();
+            if (blockItem != null)
             {
-                bockItem.StopRewind();
+                blockItem.StopRewind();
             }
-            bockItem.Respawn();
+            blockItem.Respawn();
         }
 
         for (int i = 0; i < droppedBlock.Count; i++)
         {
-            var bockItem = droppedBlock[i].GetComponent<BlockItem>();
-            if (bockItem != null)
+            var blockItem = droppedBlock[i].GetComponent<BlockItem>();
+            if (blockItem != null)
             {
-                bockItem.StopRewind();
+                blockItem.StopRewind();
             }
         }
         ResumeTweenMovingAfterRewind();
@@ -1038,11 +1033,10 @@ public class CraneManager : MonoBehaviour
         List<GameObject> listBonusBlock = new List<GameObject>();
         for (int i = 0; i < quantity; i++)
         {
-            var index = i;
-            var block = SpawnBonusBlock(index, currentHouseStyle, currentHouseLevelBlock);
+            var block = SpawnBonusBlock(i, currentHouseStyle, currentHouseLevelBlock);
             listBonusBlock.Add(block);
 
-            block.GetComponent<BlockItem>().OnTrigger = () => HandleBlockTrigged(block);
+            block.GetComponent<BlockItem>().OnTrigger = () => HandleBlockTriggered(block);
 
             yield return new WaitForEndOfFrame();
         }
@@ -1054,13 +1048,12 @@ public class CraneManager : MonoBehaviour
         
         for (int i = 0; i < quantity; i++)
         {
-            var index = i;
-            listBonusBlock[index].transform.parent = tfChildBlock;
-            var rb = listBonusBlock[index].GetComponent<Rigidbody2D>();
+            listBonusBlock[i].transform.parent = tfChildBlock;
+            var rb = listBonusBlock[i].GetComponent<Rigidbody2D>();
             rb.freezeRotation = true;
             rb.bodyType = RigidbodyType2D.Dynamic;
-            listBonusBlock[index].GetComponent<BlockItem>().StopWing();
-            droppedBlock.Add(listBonusBlock[index]);
+            listBonusBlock[i].GetComponent<BlockItem>().StopWing();
+            droppedBlock.Add(listBonusBlock[i]);
             yield return new WaitForSeconds(0.02f);
         }
 
@@ -1086,11 +1079,11 @@ public class CraneManager : MonoBehaviour
         {
             if (i != droppedBlock.Count - 1)
             {
-                var bockItem = droppedBlock[i].GetComponent<BlockItem>();
-                if (bockItem != null)
+                var blockItem = droppedBlock[i].GetComponent<BlockItem>();
+                if (blockItem != null)
                 {
-                    bockItem.SetStatic();
-                    Destroy(bockItem);
+                    blockItem.SetStatic();
+                    Destroy(blockItem);
                 }
             }
             else
@@ -1120,10 +1113,10 @@ public class CraneManager : MonoBehaviour
         var positionTargetTemp = positionTargetMoving;
         positionTargetTemp.y += 135;
 
-        var posY = Math3d.ProjectPointOnLineSegment(positionBeginTemp, positionTargetTemp, droppedBlock[droppedBlock.Count - 1].transform.localPosition);
-        posY.x = droppedBlock[droppedBlock.Count - 1].transform.localPosition.x * 100;
+        var positionAim = Math3d.ProjectPointOnLineSegment(positionBeginTemp, positionTargetTemp, droppedBlock[droppedBlock.Count - 1].transform.localPosition);
+        positionAim.x = droppedBlock[droppedBlock.Count - 1].transform.localPosition.x * 100;
         
-        return posY;
+        return positionAim;
     }
     
 }

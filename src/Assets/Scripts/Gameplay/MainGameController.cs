@@ -235,7 +235,7 @@ public class MainGameController : MonoBehaviour
         craneManager.OnDropFirstBlock = HandleDropFirstBlock;
         craneManager.OnRewindCompleted = HandleRewindCompleted;
         craneManager.OnDropBonusBlockItemCompleted = HandleDropBonusBlockItemCompleted;
-        craneManager.OnAchievedFivePointInRow = HandleAchievedSlow;
+        craneManager.OnAchievedPointInRow = HandleAchievedSlow;
 
         groundShake.OnShakeCompleted = () =>
         {
