@@ -107,7 +107,7 @@ public class MainGameController : MonoBehaviour
 
     private bool isSelectedFirmOption;
 
-    private bool isSelectedSwingOption;
+    private bool isSelectedWingOption;
 
     private bool isSelectedSlowOption;
 
@@ -278,7 +278,6 @@ public class MainGameController : MonoBehaviour
     {
         if (isDrop)
         {
-            int timeScale = 0;
             int rowScale = 0;
             int pointScale = 0;
             if (countPointInRow >= 4)
@@ -299,7 +298,7 @@ public class MainGameController : MonoBehaviour
                 currentTimeReachArchivePerfect = 0;
             }
 
-            timeScale = rowScale > pointScale ? rowScale : pointScale;
+            int timeScale = rowScale > pointScale ? rowScale : pointScale;
             craneManager.SetTimeScaleTweenMovingSlow(1 - (timeScale * 0.1f), false);
 
             hudManager.SetActiveTextArchiveSlow(countPointInRow >= 4, point == 10, rowScale - 1, pointScale - 1);
@@ -331,7 +330,7 @@ public class MainGameController : MonoBehaviour
 
         btnAim.interactable = !isSelectedAimOption;
         btnFirm.interactable = !isSelectedFirmOption;
-        btnWing.interactable = !isSelectedSwingOption;
+        btnWing.interactable = !isSelectedWingOption;
         btnSlow.interactable = !isSelectedSlowOption;
     }
 
@@ -369,12 +368,12 @@ public class MainGameController : MonoBehaviour
     private void HandleShowBestScore()
     {
         SoundManager.Instance.PlaySfxInCoroutine("effect_gamefail");
-        int tmpBestScore = CurrentBlockQuantity - 1;
+        int currentScore = CurrentBlockQuantity - 1;
         EndGame();
 
         craneManager.PlayAnimRemoveGameObject(() =>
         {
-            bestScoreManager.ShowBestScore(tmpBestScore, bestScore);
+            bestScoreManager.ShowBestScore(currentScore, bestScore);
         });
     }
 
@@ -438,7 +437,7 @@ public class MainGameController : MonoBehaviour
         if (BuyItem(cost))
         {
             craneManager.ShowWing();
-            isSelectedSwingOption = true;
+            isSelectedWingOption = true;
             btnWing.interactable = false;
         }
     }
@@ -545,7 +544,7 @@ public class MainGameController : MonoBehaviour
     {
         UMController.Instance.ShowRewardedVideoAd(() =>
         {
-            AddCoin(300);
+            AddCoin(GameConfigs.COIN_WATCH_VIDEO);
         });
     }
 
@@ -553,7 +552,7 @@ public class MainGameController : MonoBehaviour
     {
         isSelectedAimOption = false;
         isSelectedFirmOption = false;
-        isSelectedSwingOption = false;
+        isSelectedWingOption = false;
         isSelectedSlowOption = false;
         btnAim.interactable = true;
         btnFirm.interactable = true;
@@ -626,14 +625,14 @@ public class MainGameController : MonoBehaviour
     {
         if (coinAdd > 0)
         {
-            int tmptAddedCoin = 0;
+            int addedCoin = 0;
             var speed = Mathf.Abs(coinAdd) * 0.03f;
             speed = speed > 2f ? 2f : speed;
             return DOVirtual.Float(0, coinAdd, speed, tmp =>
             {
-                CurrentCoin += Mathf.RoundToInt(tmp) - tmptAddedCoin;
-                tmptAddedCoin = Mathf.RoundToInt(tmp);
-            }).SetEase(Ease.Linear).OnComplete(() => { CurrentCoin += coinAdd - tmptAddedCoin; });
+                CurrentCoin += Mathf.RoundToInt(tmp) - addedCoin;
+                addedCoin = Mathf.RoundToInt(tmp);
+            }).SetEase(Ease.Linear).OnComplete(() => { CurrentCoin += coinAdd - addedCoin; });
         }
         else
         {
@@ -724,7 +723,7 @@ public class MainGameController : MonoBehaviour
                 if (bestScore > 0 && !isPlayedFirework)
                 {
                     isPlayedFirework = true;
-                    hudManager.PlayPaticleFirework();
+                    hudManager.PlayParticleFirework();
                 }
             }
         });

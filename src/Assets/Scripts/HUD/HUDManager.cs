@@ -128,18 +128,18 @@ public class HUDManager : MonoBehaviour
                 tfGroupSound.gameObject.SetActive(true);
                 groupButtonPlay.SetActive(true);
 
-                var imgFB = tfBtnPlayGuest.GetComponent<Image>();
+                var imgPlayGuest = tfBtnPlayGuest.GetComponent<Image>();
                 if (GameConfigs.ENABLE_FACEBOOK_LOGIN)
                 {
                     tfBtnPlayFB.gameObject.SetActive(true);
-                    imgFB.sprite = spriteBtnPlayGuest;
-                    imgFB.SetNativeSize();
+                    imgPlayGuest.sprite = spriteBtnPlayGuest;
+                    imgPlayGuest.SetNativeSize();
                 }
                 else
                 {
                     tfBtnPlayFB.gameObject.SetActive(false);
-                    imgFB.sprite = spriteBtnPlayNormal;
-                    imgFB.SetNativeSize();
+                    imgPlayGuest.sprite = spriteBtnPlayNormal;
+                    imgPlayGuest.SetNativeSize();
                 }
 
                 tfLogo.SetLocalY(yLogoBegin);
@@ -388,7 +388,7 @@ public class HUDManager : MonoBehaviour
         }
     }
 
-    public void PlayPaticleFirework()
+    public void PlayParticleFirework()
     {
         SingletonBehaviour<SoundManager>.Instance.PlaySfx("effect_cheer");
 
