@@ -36,10 +36,10 @@ public partial class UMController : SingletonBehaviour<UMController>
     {
         GoogleMobileAd.Init();
 
-        GoogleMobileAd.OnInterstitialLoaded += OnInterstisialsLoaded;
-        GoogleMobileAd.OnInterstitialOpened += OnInterstisialsOpen;
-        GoogleMobileAd.OnInterstitialClosed += OnInterstisialsClosed;
-        GoogleMobileAd.OnInterstitialFailedLoading += OnInterstisialsFailedLoading;
+        GoogleMobileAd.OnInterstitialLoaded += OnInterstitialsLoaded;
+        GoogleMobileAd.OnInterstitialOpened += OnInterstitialsOpen;
+        GoogleMobileAd.OnInterstitialClosed += OnInterstitialsClosed;
+        GoogleMobileAd.OnInterstitialFailedLoading += OnInterstitialsFailedLoading;
         GoogleMobileAd.OnRewardedVideoAdOpened += HandleOnRewardVideoOpened;
         GoogleMobileAd.OnRewardedVideoLoaded += HandleOnRewardedVideoLoaded;
         GoogleMobileAd.OnRewardedVideoAdClosed += HandleOnRewardedVideoAdClosed;
@@ -119,13 +119,13 @@ public partial class UMController : SingletonBehaviour<UMController>
         GoogleMobileAd.LoadInterstitialAd();
     }
 
-    public void ShowInterstititalAd()
+    public void ShowInterstitialAd()
     {
         GoogleMobileAd.ShowInterstitialAd();
         GoogleMobileAd.LoadInterstitialAd();
     }
 
-    private void OnInterstisialsLoaded()
+    private void OnInterstitialsLoaded()
     {
         if (awake)
         {
@@ -134,20 +134,20 @@ public partial class UMController : SingletonBehaviour<UMController>
         }
     }
 
-    private void OnInterstisialsOpen()
+    private void OnInterstitialsOpen()
     {
     }
 
-    private void OnInterstisialsClosed()
+    private void OnInterstitialsClosed()
     {
     }
 
-    private void OnInterstisialsFailedLoading(int arg)
+    private void OnInterstitialsFailedLoading(int arg)
     {
-        StartCoroutine(RefreshInterstisials());
+        StartCoroutine(RefreshInterstitials());
     }
 
-    IEnumerator RefreshInterstisials()
+    IEnumerator RefreshInterstitials()
     {
         yield return new WaitForSeconds(timeToRefreshBanner);
         RequestInterstitial();
@@ -226,7 +226,7 @@ public partial class UMController : SingletonBehaviour<UMController>
             int rand = UnityEngine.Random.Range(0, 3);
             if (rand == 0)
             {
-                ShowInterstititalAd();
+                ShowInterstitialAd();
             }
             else
             {
@@ -249,7 +249,7 @@ public partial class UMController : SingletonBehaviour<UMController>
             int rand = UnityEngine.Random.Range(0, 3);
             if (rand == 0)
             {
-                ShowInterstititalAd();
+                ShowInterstitialAd();
             }
             else
             {
@@ -262,9 +262,9 @@ public partial class UMController : SingletonBehaviour<UMController>
 
     public void AddTurnForShowAds()
     {
-        var countAll = PlayerPrefs.GetInt("GAMEOVER_COUNT", 0);
-        countAll++;
-        PlayerPrefs.SetInt("GAMEOVER_COUNT", countAll);
+        var countGameOver = PlayerPrefs.GetInt("GAMEOVER_COUNT", 0);
+        countGameOver++;
+        PlayerPrefs.SetInt("GAMEOVER_COUNT", countGameOver);
         PlayerPrefs.Save();
     }
     #endregion

@@ -32,7 +32,7 @@ public partial class UMController : SingletonBehaviour<UMController>
 
     GUIStyle style;
 
-    float insscresement = 0;
+    float connectedCount = 0;
 
     void Start()
     {
@@ -73,8 +73,8 @@ public partial class UMController : SingletonBehaviour<UMController>
 
     void OnPlayerConnected()
     {
-        insscresement++;
-        Debug.Log("Connected! " + insscresement);
+        connectedCount++;
+        Debug.Log("Connected! " + connectedCount);
         if (callBackSignIn != null)
         {
             callBackSignIn();
@@ -173,9 +173,7 @@ public partial class UMController : SingletonBehaviour<UMController>
 
     public void SocialSharing()
     {
-        string url = URL_ANDROID;
-
-        UM_ShareUtility.FacebookShare("Block Tower X \n#BlockTowerX\n" + url);
+        UM_ShareUtility.FacebookShare("Block Tower X \n#BlockTowerX\n" + URL_ANDROID);
     }
 
     #endregion
