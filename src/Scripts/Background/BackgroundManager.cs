@@ -240,12 +240,12 @@ public class BackgroundManager : MonoBehaviour
     #region Event on Scroll rect
     void HandleBtnLock_Clicked()
     {
-        var numberCoint = PlayerPrefs.GetInt(GameConfigs.KEY_COINS, 0);
-        if (numberCoint >= priceBG[CurrentBG])
+        var numberCoin = PlayerPrefs.GetInt(GameConfigs.KEY_COINS, 0);
+        if (numberCoin >= priceBG[CurrentBG])
         {
-            var ListCurrentBGEnable = CurrentBGEnable.ToList();
-            ListCurrentBGEnable.Add(CurrentBG);
-            CurrentBGEnable = ListCurrentBGEnable.ToArray();
+            var listCurrentBGEnable = CurrentBGEnable.ToList();
+            listCurrentBGEnable.Add(CurrentBG);
+            CurrentBGEnable = listCurrentBGEnable.ToArray();
 
             PlayerPrefs.SetString(GameConfigs.KEY_ARRAY_HOUSE_STYLE, Newtonsoft.Json.JsonConvert.SerializeObject(CurrentBGEnable));
 

@@ -122,8 +122,7 @@ public class AnimationStupidBird : MonoBehaviour
 
     void Reset()
     {
-        List<Tween> ltween;
-        ltween = DOTween.TweensById(KEY_TWEEN_JUMP);
+        List<Tween> ltween = DOTween.TweensById(KEY_TWEEN_JUMP);
         if (ltween.IsNullOrEmpty() == false)
         {
             foreach (var tween in ltween)
@@ -148,8 +147,7 @@ public class AnimationStupidBird : MonoBehaviour
 
     private void OnDisable()
     {
-        List<Tween> ltween;
-        ltween = DOTween.TweensById(KEY_TWEEN_JUMP);
+        List<Tween> ltween = DOTween.TweensById(KEY_TWEEN_JUMP);
         if (ltween.IsNullOrEmpty() == false)
         {
             foreach (var tween in ltween)
@@ -169,8 +167,7 @@ public class AnimationStupidBird : MonoBehaviour
 
     private void OnEnable()
     {
-        List<Tween> ltween;
-        ltween = DOTween.TweensById(KEY_TWEEN_JUMP);
+        List<Tween> ltween = DOTween.TweensById(KEY_TWEEN_JUMP);
         if (ltween.IsNullOrEmpty() == false)
         {
             foreach (var tween in ltween)

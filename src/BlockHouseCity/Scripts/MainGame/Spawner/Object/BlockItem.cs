@@ -221,8 +221,7 @@ public class BlockItem : MonoBehaviour
 		if (listPointTrigger != null && listPointTrigger.Count > 0)
 		{
 			listPointTrigger.Sort();
-			int maxPoint = listPointTrigger[listPointTrigger.Count - 1];
-			return maxPoint;
+			return listPointTrigger[listPointTrigger.Count - 1];
 		}
 
 		return 0;
@@ -285,15 +284,15 @@ public class BlockItem : MonoBehaviour
 			smoke.enabled = true;
 			smoke.SetAlpha(255);
 			smoke.DOFade(0, 1).SetEase(Ease.Linear);
-			Vector3 v = smoke.transform.localScale;
+			Vector3 startScale = smoke.transform.localScale;
 			DOVirtual.Float(0, 1.4f, 1, tmp =>
 			{
-				smoke.transform.localScale = v * tmp;
+				smoke.transform.localScale = startScale * tmp;
 			}).SetEase(Ease.Linear).OnComplete(() =>
 			{
 				smoke.enabled = false;
 				smoke.transform.parent = this.transform;
-				smoke.transform.localScale = v;
+				smoke.transform.localScale = startScale;
 				smoke.transform.localPosition = startPosition;
 			});
 		}

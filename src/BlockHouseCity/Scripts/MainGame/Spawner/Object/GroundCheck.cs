@@ -5,7 +5,7 @@ using System;
 public class GroundCheck : MonoBehaviour
 {
 	public Action<int> OnPointTrigger = (int a) => { };
-	List<int> listPointTrigged = new List<int>();
+	List<int> listPointTriggered = new List<int>();
 
 	void OnTriggerEnter2D(Collider2D other)
 	{
@@ -19,7 +19,7 @@ public class GroundCheck : MonoBehaviour
 			int point = GameConfigs.POINT_GROUND_CHECK[i];
 			if (other.CompareTag(tag))
 			{
-				listPointTrigged.Add(point);
+				listPointTriggered.Add(point);
 				OnPointTrigger(point);
 			}
 		}
