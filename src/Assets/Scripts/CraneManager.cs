@@ -409,7 +409,7 @@ public class CraneManager : MonoBehaviour
 
         float posX = tfMoving.localPosition.x < 0 ? xRight : xLeft;
 
-        float distance = (durationMove / Mathf.Abs(xLeft - xRight)) * Mathf.Abs(posX - tfMoving.localPosition.x);
+        float distance = movement * Mathf.Abs(posX - tfMoving.localPosition.x);
 
         tweenMoveBlock = tfMoving
             .DOLocalMoveX(posX, distance)
